@@ -672,8 +672,9 @@ namespace Microsoft.Xna.Framework.Net
                     startThread(() => serveGamer(client));
                 }
             }
-            catch (Exception e) when (e is SocketException || e is ObjectDisposedException)
+            catch (Exception e) when (e is SocketException || e is ObjectDisposedException || e is InvalidOperationException)
             {
+                // The session was disposed and its listener stopped.
             }
         }
 

@@ -24,12 +24,18 @@ namespace Orbit.Tests
         public readonly Game1 game;
         public readonly string dataFolder;
 
+        /// <summary>Sessions of the tests, the game's and the peers', meet away from the default ports.</summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void settings()
+        {
+            Environment.SetEnvironmentVariable("ORBIT_SESSION_PORT", "32460");
+        }
+
         public GameDriver(string gamertag = "Tester", string dataFolder = null)
         {
             this.dataFolder = dataFolder ?? Path.Combine(Path.GetTempPath(), "orbit-tests-" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", this.dataFolder);
             Environment.SetEnvironmentVariable("ORBIT_GAMERTAG", gamertag);
-            Environment.SetEnvironmentVariable("ORBIT_SESSION_PORT", "32460");
             Gamer.SignedInGamers.signIn(null);
             Guide.SimulateTrialMode = true;
             game = new Game1();
