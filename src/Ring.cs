@@ -97,10 +97,10 @@ using Microsoft.Xna.Framework.Input;
                  squares[position2 - 1] = temp;
 
                  //Update the squares relation to the positions. 
-                 squares[position1 - 1].changeLocation(position2);
+                 squares[position1 - 1].changeLocation(position1);
                  // After the exchange each square tells its new position, so each square's
                  // location matches its array index again.
-                 squares[position2 - 1].changeLocation(position1);
+                 squares[position2 - 1].changeLocation(position2);
                  
              }
              
