@@ -99,6 +99,8 @@ namespace Orbit.Tests
 
         public void Dispose()
         {
+            if (get("session") != null)
+                ((IDisposable)get("session")).Dispose();
             game.Dispose();
         }
     }

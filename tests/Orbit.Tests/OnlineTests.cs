@@ -73,6 +73,52 @@ namespace Orbit.Tests
         }
 
         [Fact]
+        public void hostedTwoPlayerMatchSendsTheLayoutPausesAndTheHostReturnsToTheLobby()
+        {
+            using (GameDriver driver = toMultiplayerMenu())
+            {
+                driver.press(Keys.Down, Keys.Enter, Keys.Enter);
+                using (NetworkSession bob = Peers.join("Bob"))
+                {
+                    Peers.send(bob, 11.0);
+                    driver.stepUntil(() => driver.game.gamerAdded("Bob"));
+                    driver.press(Keys.Enter);
+                    driver.step(9);
+                    Assert.Equal("TwoPlayerGame", driver.get("multGameType").ToString());
+                    Peers.waitFor(bob, () => bob.SessionState == NetworkSessionState.Playing);
+                    int[] layout = new int[GameBoard.numberOfSquares];
+                    for (int i = 0; i < layout.Length; i++)
+                        layout[i] = Peers.receive(bob, 4).ReadInt32();
+                    Assert.Equal((int[])driver.get("randomSaved"), layout);
+
+                    roster(driver)[0].insertGameBoard(new GameBoard(Layouts.oneSwapFromSolved()));
+                    roster(driver)[1].insertGameBoard(new GameBoard(Layouts.oneSwapFromSolved()));
+                    Peers.send(bob, 1);
+                    driver.stepUntil(() => roster(driver)[1].gameBoard.selected1.getLocation() == 1);
+                    Peers.send(bob, 2, 5);
+                    Peers.send(bob, 30.0);
+                    driver.stepUntil(() => roster(driver)[1].finishedTime == 30.0);
+                    Assert.True((bool)driver.get("timerStarted"));
+
+                    driver.step();
+                    driver.press(Keys.Escape);
+                    Assert.Equal("Paused", driver.get("multiplayerState").ToString());
+                    driver.press(Keys.Space, Keys.A);
+                    Assert.Equal(10, roster(driver)[0].gameBoard.linesMatched());
+                    driver.press(Keys.Space);
+                    Assert.Equal("Finished", driver.get("multiplayerState").ToString());
+                    Assert.Equal(5, Peers.receive(bob, 4).ReadInt32());
+
+                    driver.step(5.1);
+                    driver.step();
+                    driver.press(Keys.A);
+                    Assert.Equal("OnlineLobby", driver.state);
+                    Peers.waitFor(bob, () => bob.SessionState == NetworkSessionState.Lobby);
+                }
+            }
+        }
+
+        [Fact]
         public void createdGameHostsAThreeUpMatchWithLineCounts()
         {
             using (GameDriver driver = toMultiplayerMenu())
