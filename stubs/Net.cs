@@ -270,6 +270,7 @@ namespace Microsoft.Xna.Framework.Net
         readonly List<KeyValuePair<string, Stream>> members = new List<KeyValuePair<string, Stream>>();
         TcpListener listener;
         Stream hostStream;
+        int privateGamerSlots;
         bool allowJoinInProgress;
         NetworkSessionState sessionState = NetworkSessionState.Lobby;
         bool disposed;
@@ -282,7 +283,6 @@ namespace Microsoft.Xna.Framework.Net
 
         public bool IsHost { get; private set; }
         public int MaxGamers { get; private set; }
-        public int PrivateGamerSlots { get; private set; }
         public NetworkSessionProperties SessionProperties { get; private set; }
         public bool AllowHostMigration { get; set; }
 
@@ -338,7 +338,7 @@ namespace Microsoft.Xna.Framework.Net
             NetworkSession session = new NetworkSession(localGamers.First().Gamertag);
             session.IsHost = true;
             session.MaxGamers = maxGamers;
-            session.PrivateGamerSlots = privateGamerSlots;
+            session.privateGamerSlots = privateGamerSlots;
             session.SessionProperties = sessionProperties;
             for (int port = firstPort(); session.listener == null; port++)
             {
@@ -595,7 +595,6 @@ namespace Microsoft.Xna.Framework.Net
                 w.Write((int)sessionState);
                 w.Write(allowJoinInProgress);
                 w.Write(MaxGamers);
-                w.Write(PrivateGamerSlots);
                 SessionProperties.write(w);
                 w.Write(roster.Count);
                 foreach (string gamertag in roster)
@@ -612,7 +611,6 @@ namespace Microsoft.Xna.Framework.Net
             NetworkSessionState state = (NetworkSessionState)reader.ReadInt32();
             bool allowJoin = reader.ReadBoolean();
             int maxGamers = reader.ReadInt32();
-            int privateSlots = reader.ReadInt32();
             NetworkSessionProperties properties = NetworkSessionProperties.read(reader);
             List<string> roster = new List<string>();
             for (int count = reader.ReadInt32(); count > 0; count--)
@@ -622,7 +620,6 @@ namespace Microsoft.Xna.Framework.Net
                 sessionState = state;
                 allowJoinInProgress = allowJoin;
                 MaxGamers = maxGamers;
-                PrivateGamerSlots = privateSlots;
                 SessionProperties = properties;
                 if (allGamers.Count == 0)
                 {
@@ -705,7 +702,7 @@ namespace Microsoft.Xna.Framework.Net
                     NetworkSessionJoinError? error = null;
                     if (disposed)
                         error = NetworkSessionJoinError.SessionNotFound;
-                    else if (members.Count + 1 >= MaxGamers - PrivateGamerSlots)
+                    else if (members.Count + 1 >= MaxGamers - privateGamerSlots)
                         error = NetworkSessionJoinError.SessionFull;
                     else if (!allowJoinInProgress)
                         error = NetworkSessionJoinError.SessionNotJoinable;
