@@ -222,7 +222,7 @@ namespace Orbit
         {
             if (args.Gamer.PlayerIndex == controllingPlayer)
             {
-                if (!Gamer.SignedInGamers[args.Gamer.PlayerIndex].IsGuest)
+                if (!args.Gamer.IsGuest)
                 {
                     controllerDetermined = false;
                     deviceRequested = false;
@@ -259,6 +259,7 @@ namespace Orbit
                     // The roster is sized from the MaxPlayers property the host sets in hostGame,
                     // so every joining machine uses the same number of slots.
                     gamersInServer = new GamerInfo[session.SessionProperties[(int)SessionProperty.MaxPlayers].Value];
+                    MyTimeAddedToList = false;
                     // The local best time is sent straight away so that the other gamers can add
                     // this player to their lobby lists.
                     packetWriter.Write(getBestTime(device, controllingPlayer));
@@ -1133,9 +1134,8 @@ namespace Orbit
         /// </summary>
         private void GamerLeft(object sender, GamerLeftEventArgs e)
         {
-            // If the departed gamertag is not found, ind stays 0 and the first slot is the one
-            // removed.
-            int ind = 0;
+            // If the departed gamertag is not found, ind stays -1 and the roster is left as it is.
+            int ind = -1;
             for (int i = 0; i < gamersInServer.Length; i++)
             {
                 // Empty slots are null, so reading gamerTag on them throws; the catch skips those
@@ -1150,6 +1150,10 @@ namespace Orbit
                 catch (NullReferenceException exe)
                 {
                 }
+            }
+            if (ind < 0)
+            {
+                return;
             }
 
             // Shifting covers the whole array, not just the occupied count, so trailing null slots
@@ -1981,6 +1985,10 @@ namespace Orbit
                     else
                     {
                         result = NetworkSession.BeginFind(NetworkSessionType.PlayerMatch, localGamer, requirements, null, null);
+                    }
+                    if (availableSessions != null)
+                    {
+                        availableSessions.Dispose();
                     }
                     availableSessions = NetworkSession.EndFind(result);
                     servers = new ServerList(availableSessions);
@@ -3238,6 +3246,7 @@ namespace Orbit
                             selected = JoinGameM;
                             JoinGameM.select();
                             CreateGameM.unselect();
+                            return;
                         }
                     }
                     if (keyboard.IsKeyUp(previous) && controller.IsButtonUp(previousB))
@@ -3440,7 +3449,7 @@ namespace Orbit
             else if (XValue < 0 && YValue > 0)
             {
                 double A2 = Math.Abs(Math.Atan((double)(YValue / XValue)));
-                double A3 = 2 * (90.0 - A2) + A2;
+                double A3 = 2 * (Math.PI / 2 - A2) + A2;
                 return A3;
             }
             else if (XValue < 0 && YValue < 0)
@@ -3452,7 +3461,7 @@ namespace Orbit
             else if (XValue > 0 && YValue < 0)
             {
                 double A2 = Math.Abs(Math.Atan((double)(YValue / XValue)));
-                double A3 = 2 * (90.0 - A2) + A2;
+                double A3 = 2 * (Math.PI / 2 - A2) + A2;
                 return A3 + Math.PI;
             }
             else if (XValue > 0 && YValue == 0)

@@ -45,6 +45,7 @@ namespace Orbit
         public GameBoard(int[] random)
         {
             switchesMade = 0;
+            randomSaved = random;
             currentType = SelectType.Horizontal;
             List<Square> allSquares = new List<Square>();
             List<Square[]> allRings = new List<Square[]>();

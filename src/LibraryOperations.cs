@@ -8,10 +8,10 @@ public static class LibraryOperations {
   /// </summary>
   public static List<Shortcut> Validate(IEnumerable<Shortcut> input){ var result=new List<Shortcut>(); var ids=new HashSet<string>(); foreach(var x in input){ if(result.Count>=5000) throw new InvalidDataException("A library can contain at most 5,000 websites."); if(x is null || string.IsNullOrWhiteSpace(x.Name) || x.Name.Length>60 || string.IsNullOrWhiteSpace(x.Group) || x.Group.Length>60 || x.Url?.Length>2048 || !MainWindow.ValidUrl(x.Url,out var safeUrl)) throw new InvalidDataException("Every website needs a name, collection, and valid HTTP or HTTPS URL."); if(x.Color is null || !Regex.IsMatch(x.Color,"^#[0-9a-fA-F]{6}$")) throw new InvalidDataException("Invalid website accent color."); if(x.Icon is not null) CustomIcons.Decode(x.Icon); var id=x.Id; if(string.IsNullOrWhiteSpace(id) || id.Length>64 || !ids.Add(id)){id=Guid.NewGuid().ToString("N");ids.Add(id);} result.Add(x with {Id=id,Name=x.Name.Trim(),Url=safeUrl,Group=x.Group.Trim()=="All"?"All (collection)":x.Group.Trim()}); } return result; }
   /// <summary>
-  /// Saved order comes first, then groups seen in entries. Names are trimmed after filtering, so "
-  /// All " survives. Distinct keeps the first occurrence.
+  /// Saved order comes first, then groups seen in entries. The reserved "All" is left out however it
+  /// is padded, and names are trimmed. Distinct keeps the first occurrence.
   /// </summary>
-  public static List<string> Collections(IEnumerable<Shortcut> entries, IEnumerable<string> order)=>order.Concat(entries.Select(x=>x.Group)).Where(x=>!string.IsNullOrWhiteSpace(x)&&x!="All"&&x.Length<=60).Select(x=>x.Trim()).Distinct().ToList();
+  public static List<string> Collections(IEnumerable<Shortcut> entries, IEnumerable<string> order)=>order.Concat(entries.Select(x=>x.Group)).Where(x=>!string.IsNullOrWhiteSpace(x)&&x.Trim()!="All"&&x.Length<=60).Select(x=>x.Trim()).Distinct().ToList();
   /// <summary>
   /// Returns an unchanged copy when either item is absent or both are equal. Removing first shifts
   /// target's index, so inserting at it lands just before target.

@@ -223,6 +223,7 @@ namespace Orbit
                 else if (movesLeft == maxMoves)
                 {
                     movingHor = false;
+                    angleFactor = 0;
                 }
             }
             else
@@ -235,9 +236,7 @@ namespace Orbit
                 }
                 else
                 {
-                    // 0.5 is near but not equal to PI/6 (about 0.524), so a fresh rightward slide
-                    // starts slightly short of a full slot.
-                    angleFactor = .5f;
+                    angleFactor = Math.PI / 6.0;
                 }
             }
         }

@@ -85,7 +85,7 @@ namespace Microsoft.Xna.Framework.GamerServices
 
     public class SignedInGamer : Gamer
     {
-        // No profile signs out here, so this is never raised.
+        // Raised only by signOut, which a test calls: there is no sign-out service here.
         public static event EventHandler<SignedOutEventArgs> SignedOut;
 
         internal SignedInGamer(string gamertag, PlayerIndex playerIndex)
@@ -100,6 +100,13 @@ namespace Microsoft.Xna.Framework.GamerServices
         public bool IsSignedInToLive { get { return true; } }
         public int PartySize { get { return 1; } }
         public GamerPrivileges Privileges { get; private set; }
+
+        internal void signOut()
+        {
+            SignedInGamers.signIn(null);
+            if (SignedOut != null)
+                SignedOut(null, new SignedOutEventArgs(this));
+        }
     }
 
     public class GamerPrivileges
@@ -122,6 +129,11 @@ namespace Microsoft.Xna.Framework.GamerServices
 
     public class SignedOutEventArgs : EventArgs
     {
+        internal SignedOutEventArgs(SignedInGamer gamer)
+        {
+            Gamer = gamer;
+        }
+
         public SignedInGamer Gamer { get; private set; }
     }
 

@@ -241,10 +241,15 @@ namespace Microsoft.Xna.Framework.Net
         public NetworkSessionProperties SessionProperties { get; internal set; }
     }
 
-    public class AvailableNetworkSessionCollection : ReadOnlyCollection<AvailableNetworkSession>
+    public class AvailableNetworkSessionCollection : ReadOnlyCollection<AvailableNetworkSession>, IDisposable
     {
         internal AvailableNetworkSessionCollection(IList<AvailableNetworkSession> sessions)
             : base(sessions)
+        {
+        }
+
+        // The search's connections are closed before it returns, so there is nothing to release.
+        public void Dispose()
         {
         }
     }
@@ -286,9 +291,17 @@ namespace Microsoft.Xna.Framework.Net
         public NetworkSessionProperties SessionProperties { get; private set; }
         public bool AllowHostMigration { get; set; }
 
+        /// <summary>
+        /// As in XNA, a disposed session throws here.
+        /// </summary>
         public ReadOnlyCollection<NetworkGamer> AllGamers
         {
-            get { return allGamers.AsReadOnly(); }
+            get
+            {
+                if (disposed)
+                    throw new ObjectDisposedException("NetworkSession");
+                return allGamers.AsReadOnly();
+            }
         }
 
         public ReadOnlyCollection<NetworkGamer> RemoteGamers

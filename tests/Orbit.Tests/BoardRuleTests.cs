@@ -18,7 +18,9 @@ namespace Orbit.Tests
         public void savedLayoutRebuildsTheSameBoard()
         {
             GameBoard random = new GameBoard();
-            Assert.Equal(colours(random), colours(new GameBoard(random.getRandomSaved())));
+            GameBoard rebuilt = new GameBoard(random.getRandomSaved());
+            Assert.Equal(colours(random), colours(rebuilt));
+            Assert.Equal(random.getRandomSaved(), rebuilt.getRandomSaved());
             Assert.Equal(7, colours(random).Count(c => c == Color.Red));
         }
 

@@ -114,6 +114,10 @@ namespace Orbit.Tests
                     driver.press(Keys.A);
                     Assert.Equal("OnlineLobby", driver.state);
                     Peers.waitFor(bob, () => bob.SessionState == NetworkSessionState.Lobby);
+
+                    driver.press(Keys.Escape);
+                    Assert.Equal("MultiplayerMenu", driver.state);
+                    Peers.waitFor(bob, () => bob.AllGamers.Count == 1);
                 }
             }
         }
@@ -176,7 +180,11 @@ namespace Orbit.Tests
                     Assert.Equal("OnlineLobby", driver.state);
                     Peers.waitFor(carol, () => carol.SessionState == NetworkSessionState.Lobby);
 
-                    driver.press(Keys.Escape);
+                    driver.press(Keys.Enter);
+                    driver.step(9);
+                    Assert.Equal("MultiPlayerGame", driver.state);
+                    driver.step();
+                    driver.press(Keys.Escape, Keys.B);
                     Assert.Equal("MultiplayerMenu", driver.state);
                     Peers.waitFor(bob, () => bob.AllGamers.Count == 1);
                 }

@@ -23,6 +23,10 @@ namespace Orbit.Tests
                 driver.press(Keys.Space);
                 Assert.Equal("TitleScreen", driver.state);
                 Assert.Equal(9999.99, (double)driver.get("bestTime"));
+
+                Gamer.SignedInGamers[Microsoft.Xna.Framework.PlayerIndex.One].signOut();
+                driver.step();
+                Assert.Equal("PressStart", driver.state);
             }
         }
 
