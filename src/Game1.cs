@@ -121,7 +121,7 @@ namespace Orbit
         Boolean fourPlayerUpSet = false;
         Boolean threePlayerSet = false;
         Texture2D[] gamerPictures;
-        bool obtaingedGamerPic = false;
+        bool obtainedGamerPic = false;
         Boolean twoPlayerSet = false;
         Texture2D gamerPic;
         string[] testingServers;
@@ -523,7 +523,7 @@ namespace Orbit
 
                     if (GamePad.GetState(controllingPlayer).Buttons.Back == ButtonState.Pressed)
                         Exit();
-                    updateTiteScreenState(gameTime);
+                    updateTitleScreenState(gameTime);
                 }
                 else if (state == GameStates.Credits)
                 {
@@ -977,7 +977,7 @@ namespace Orbit
                     }
                     else
                     {
-                        update3UpGame2(gameTime);
+                        updateThreeUpGame(gameTime);
                     }
                     // After the round ends, the results screen waits 5 seconds as Waiting, then
                     // becomes Ready and starts accepting input.
@@ -1242,7 +1242,7 @@ namespace Orbit
             }
             else if (state == GameStates.CreateGameSpecs)
             {
-                drawCreategameSpecs(gameTime);
+                drawCreateGameSpecs(gameTime);
             }
             else if (state == GameStates.JoinError)
             {
@@ -1371,14 +1371,14 @@ namespace Orbit
                             {
                                 mColor = Color.White;
                             }
-                            string hostGame = availableSessions[i].HostGamertag;
-                            int openSlots = availableSessions[i].CurrentGamerCount;
+                            string hostGamertag = availableSessions[i].HostGamertag;
+                            int gamerCount = availableSessions[i].CurrentGamerCount;
                             // Both values come from CurrentGamerCount, so the line reads as
                             // "players now / maximum players".
                             int sessionProperty = availableSessions[i].CurrentGamerCount;
                             int maxPlayers = availableSessions[i].SessionProperties[(int)SessionProperty.MaxPlayers].Value;
-                            spriteBatch.DrawString(completedLines, hostGame, new Vector2(350, (50 * (displayIndex + 1) + 50)), mColor);
-                            spriteBatch.DrawString(completedLines, openSlots.ToString() + " / " + maxPlayers.ToString(), new Vector2(805, (50 * (displayIndex + 1) + 50)), mColor);
+                            spriteBatch.DrawString(completedLines, hostGamertag, new Vector2(350, (50 * (displayIndex + 1) + 50)), mColor);
+                            spriteBatch.DrawString(completedLines, gamerCount.ToString() + " / " + maxPlayers.ToString(), new Vector2(805, (50 * (displayIndex + 1) + 50)), mColor);
                             displayIndex++;
                         }
                     }
@@ -1448,7 +1448,7 @@ namespace Orbit
             }
             else if (state == GameStates.Finished)
             {
-                drawFinshedState(gameTime);
+                drawFinishedState(gameTime);
             }
             spriteBatch.End();
             base.Draw(gameTime);
@@ -1550,7 +1550,7 @@ namespace Orbit
         /// Non-host setup. It builds boards from the layout received from the host, so every player
         /// starts from the same arrangement.
         /// </summary>
-        public void createMultiPlayerGame(int numOfPlayers, int[] randomSavedRecieved)
+        public void createMultiPlayerGame(int numOfPlayers, int[] randomSavedReceived)
         {
             if (numOfPlayers == 2)
             {
@@ -1558,13 +1558,13 @@ namespace Orbit
                 gameBoards = new GameBoard[numOfPlayers];
                 for (int i = 0; i < numOfPlayers; i++)
                 {
-                    gamersInServer[i].insertGameBoard(new GameBoard(randomSavedRecieved));
+                    gamersInServer[i].insertGameBoard(new GameBoard(randomSavedReceived));
                 }
             }
             else
             {
                 multGameType = MultiplayerGameType.ThreeUpPlayerGame;
-                gamersInServer[myIndex].insertGameBoard(new GameBoard(randomSavedRecieved));
+                gamersInServer[myIndex].insertGameBoard(new GameBoard(randomSavedReceived));
                 for (int i = 0; i < numOfPlayers; i++)
                     gamersInServer[i].updateLinesCompleted(gamersInServer[myIndex].gameBoard.linesMatched());
             }
@@ -1641,7 +1641,7 @@ namespace Orbit
         /// The three title options wrap in both directions: Single Player, Online Play, How To
         /// Play.
         /// </summary>
-        private void updateTiteScreenState(GameTime gameTime)
+        private void updateTitleScreenState(GameTime gameTime)
         {
             KeyboardState keyboard = Keyboard.GetState();
             GamePadState controller = GamePad.GetState(controllingPlayer);
@@ -2328,7 +2328,7 @@ namespace Orbit
             spriteBatch.Draw(OnlinePlayerF, onlinePlay, OnlinePlay.getColor());
         }
 
-        private void drawCreategameSpecs(GameTime gameTime)
+        private void drawCreateGameSpecs(GameTime gameTime)
         {
             spriteBatch.Begin();
             spriteBatch.Draw(menuBackground, new Rectangle(0, 0, graphics.PreferredBackBufferWidth, graphics.PreferredBackBufferHeight), Color.White);
@@ -2594,10 +2594,10 @@ namespace Orbit
         /// </summary>
         public void multiplayerLobbyDrawTest()
         {
-            if (!obtaingedGamerPic)
+            if (!obtainedGamerPic)
             {
                 gamerPic = Texture2D.FromStream(this.GraphicsDevice, Gamer.SignedInGamers[PlayerIndex.One].GetProfile().GetGamerPicture());
-                obtaingedGamerPic = true;
+                obtainedGamerPic = true;
             }
             spriteBatch.Begin();
             spriteBatch.Draw(menuBackground, new Rectangle(0, 0, graphics.PreferredBackBufferWidth, graphics.PreferredBackBufferHeight), Color.White);
@@ -3080,7 +3080,7 @@ namespace Orbit
         /// Updates the multiplayer game for three or more players. (3-UP Game)
         /// </summary>
         /// <param name="gameTime"></param>
-        private void update3UpGame2(GameTime gameTime)
+        private void updateThreeUpGame(GameTime gameTime)
         {
             KeyboardState keyboard = Keyboard.GetState();
             GamePadState controller = GamePad.GetState(controllingPlayer);
@@ -3540,7 +3540,7 @@ namespace Orbit
             }
             spriteBatch.Draw(pauseImage, new Rectangle(280, 0, screenHeight, screenHeight), Color.White);
         }
-        private void drawFinshedState(GameTime gameTime)
+        private void drawFinishedState(GameTime gameTime)
         {
             spriteBatch.Begin();
             spriteBatch.Draw(background, new Rectangle(0, 0, graphics.PreferredBackBufferWidth, graphics.PreferredBackBufferHeight), Color.White);

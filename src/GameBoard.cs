@@ -292,9 +292,9 @@ namespace Orbit
             rings[this.selectedRing1 - 1].addSquare(this.selected1.getLocation(), this.selected2);
             rings[this.selectedRing2 - 1].addSquare(savedSelect2, this.selected1);
 
-            int ticker = this.selectedRing1;
+            int savedRing1 = this.selectedRing1;
             this.selectedRing1 = this.selectedRing2;
-            this.selectedRing2 = ticker;
+            this.selectedRing2 = savedRing1;
 
             if (selectedRing1 == selectedRing2)
             {
