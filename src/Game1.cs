@@ -813,7 +813,6 @@ namespace Orbit
                                 {
                                     if (sender.Gamertag.Equals(session.AllGamers[i].Gamertag))
                                     {
-                                        string gt = sender.Gamertag;
                                         Texture2D image;
                                         try
                                         {
@@ -827,9 +826,7 @@ namespace Orbit
                                         {
                                             image = null;
                                         }
-                                        double t = packetReader.ReadDouble();
-                                        int ind = i;
-                                        gamersInServer[i] = new GamerInfo(gt, image, t, ind);
+                                        gamersInServer[i] = new GamerInfo(sender.Gamertag, image, packetReader.ReadDouble(), i);
                                     }
                                 }
                             }
@@ -1373,9 +1370,6 @@ namespace Orbit
                             }
                             string hostGamertag = availableSessions[i].HostGamertag;
                             int gamerCount = availableSessions[i].CurrentGamerCount;
-                            // Both values come from CurrentGamerCount, so the line reads as
-                            // "players now / maximum players".
-                            int sessionProperty = availableSessions[i].CurrentGamerCount;
                             int maxPlayers = availableSessions[i].SessionProperties[(int)SessionProperty.MaxPlayers].Value;
                             spriteBatch.DrawString(completedLines, hostGamertag, new Vector2(350, (50 * (displayIndex + 1) + 50)), mColor);
                             spriteBatch.DrawString(completedLines, gamerCount.ToString() + " / " + maxPlayers.ToString(), new Vector2(805, (50 * (displayIndex + 1) + 50)), mColor);
@@ -2047,16 +2041,14 @@ namespace Orbit
                 }
                 else if (keyboard.IsKeyDown(Keys.A) || controller.Buttons.LeftShoulder == ButtonState.Pressed)
                 {
-                    bool isRight = false;
-                    game.rotateBoard(isRight);
+                    game.rotateBoard(false);
                     previousB = Buttons.LeftShoulder;
                     previous = Keys.A;
                     keyWasPressed = true;
                 }
                 else if (keyboard.IsKeyDown(Keys.D) || controller.Buttons.RightShoulder == ButtonState.Pressed)
                 {
-                    bool isRight = true;
-                    game.rotateBoard(isRight);
+                    game.rotateBoard(true);
                     previousB = Buttons.RightShoulder;
                     previous = Keys.D;
                     keyWasPressed = true;
@@ -2322,7 +2314,6 @@ namespace Orbit
         {
             spriteBatch.Begin();
             spriteBatch.Draw(titleScreen, new Rectangle(0, 0, graphics.PreferredBackBufferWidth, graphics.PreferredBackBufferHeight), Color.White);
-            Color tmpColor = Color.White;
             spriteBatch.Draw(HowToPlayF, howToPlay, HowToPlay.getColor());
             spriteBatch.Draw(SinglePlayerF, singlePlayer, SinglePlayer.getColor());
             spriteBatch.Draw(OnlinePlayerF, onlinePlay, OnlinePlay.getColor());
@@ -2400,11 +2391,11 @@ namespace Orbit
             double numOfPlayers = 5;
             for (int i = 1; i <= numOfPlayers; i++)
             {
-                spriteBatch.DrawString(MultiplayerTagFont, gamerTagTest + ":", new Vector2(xOriginForText, (int)((double)i / ((double)numOfPlayers + 1) * 720 - 300 / numOfPlayers)), Color.LimeGreen);
-                spriteBatch.DrawString(BestTimeFont, "   Best Time: 233.43", new Vector2(xOriginForText, (int)((double)i / ((double)numOfPlayers + 1) * 720 - 300 / numOfPlayers) + 25), Color.Red);
-                spriteBatch.DrawString(MultiplayerTagFont, "7/7", new Vector2(xOriginForText + 350, (int)((double)i / ((double)numOfPlayers + 1) * 720 - 300 / numOfPlayers)), Color.Cyan);
-                spriteBatch.DrawString(MultiplayerTagFont, "234.34", new Vector2(xOriginForText - 145, (int)((double)i / ((double)numOfPlayers + 1) * 720 - 300 / numOfPlayers)), Color.Red);
-                spriteBatch.Draw(gamerPictureTest, new Rectangle(xOriginForText - 50, (int)((double)i / ((double)numOfPlayers + 1) * 720 - 300 / numOfPlayers), 40, 40), Color.White);
+                spriteBatch.DrawString(MultiplayerTagFont, gamerTagTest + ":", new Vector2(xOriginForText, (int)(i / (numOfPlayers + 1) * 720 - 300 / numOfPlayers)), Color.LimeGreen);
+                spriteBatch.DrawString(BestTimeFont, "   Best Time: 233.43", new Vector2(xOriginForText, (int)(i / (numOfPlayers + 1) * 720 - 300 / numOfPlayers) + 25), Color.Red);
+                spriteBatch.DrawString(MultiplayerTagFont, "7/7", new Vector2(xOriginForText + 350, (int)(i / (numOfPlayers + 1) * 720 - 300 / numOfPlayers)), Color.Cyan);
+                spriteBatch.DrawString(MultiplayerTagFont, "234.34", new Vector2(xOriginForText - 145, (int)(i / (numOfPlayers + 1) * 720 - 300 / numOfPlayers)), Color.Red);
+                spriteBatch.Draw(gamerPictureTest, new Rectangle(xOriginForText - 50, (int)(i / (numOfPlayers + 1) * 720 - 300 / numOfPlayers), 40, 40), Color.White);
             }
         }
         private void drawGameOver(GameTime gameTime, int numOfPlayers)
@@ -2472,19 +2463,19 @@ namespace Orbit
                 {
                     if (session.AllGamers[findGamer(sessionInd)].IsTalking)
                     {
-                        spriteBatch.DrawString(MultiplayerTagFont, gamersInServer[sessionInd].gamerTag + ":", new Vector2(xOriginForText, (int)((double)ind / ((double)numOfPlayers + 1) * 720 - 300 / numOfPlayers)), Color.White);
+                        spriteBatch.DrawString(MultiplayerTagFont, gamersInServer[sessionInd].gamerTag + ":", new Vector2(xOriginForText, (int)(ind / (numOfPlayers + 1) * 720 - 300 / numOfPlayers)), Color.White);
                     }
                     else
                     {
-                        spriteBatch.DrawString(MultiplayerTagFont, gamersInServer[sessionInd].gamerTag + ":", new Vector2(xOriginForText, (int)((double)ind / ((double)numOfPlayers + 1) * 720 - 300 / numOfPlayers)), Color.LimeGreen);
+                        spriteBatch.DrawString(MultiplayerTagFont, gamersInServer[sessionInd].gamerTag + ":", new Vector2(xOriginForText, (int)(ind / (numOfPlayers + 1) * 720 - 300 / numOfPlayers)), Color.LimeGreen);
                     }
-                    spriteBatch.DrawString(BestTimeFont, "   Best Time: " + (Math.Round(gamersInServer[sessionInd].bestTime, 2)).ToString(), new Vector2(xOriginForText, (int)((double)ind / ((double)numOfPlayers + 1) * 720 - 300 / numOfPlayers) + 25), Color.Red);
-                    spriteBatch.DrawString(MultiplayerTagFont, gamersInServer[sessionInd].linesCompleted + "/12", new Vector2(xOriginForText + 335, (int)((double)ind / ((double)numOfPlayers + 1) * 720 - 300 / numOfPlayers)), Color.SteelBlue);
+                    spriteBatch.DrawString(BestTimeFont, "   Best Time: " + (Math.Round(gamersInServer[sessionInd].bestTime, 2)).ToString(), new Vector2(xOriginForText, (int)(ind / (numOfPlayers + 1) * 720 - 300 / numOfPlayers) + 25), Color.Red);
+                    spriteBatch.DrawString(MultiplayerTagFont, gamersInServer[sessionInd].linesCompleted + "/12", new Vector2(xOriginForText + 335, (int)(ind / (numOfPlayers + 1) * 720 - 300 / numOfPlayers)), Color.SteelBlue);
                     if (gamersInServer[sessionInd].finishedTime != double.MaxValue)
-                        spriteBatch.DrawString(MultiplayerTagFont, Math.Round(gamersInServer[sessionInd].finishedTime, 2).ToString(), new Vector2(xOriginForText - 145, (int)((double)ind / ((double)numOfPlayers + 1) * 720 - 300 / numOfPlayers)), Color.Red);
+                        spriteBatch.DrawString(MultiplayerTagFont, Math.Round(gamersInServer[sessionInd].finishedTime, 2).ToString(), new Vector2(xOriginForText - 145, (int)(ind / (numOfPlayers + 1) * 720 - 300 / numOfPlayers)), Color.Red);
                     try
                     {
-                        spriteBatch.Draw(gamersInServer[sessionInd].gamerPicture, new Rectangle(xOriginForText - 50, (int)((double)ind / ((double)numOfPlayers + 1) * 720 - 300 / numOfPlayers), 40, 40), Color.White);
+                        spriteBatch.Draw(gamersInServer[sessionInd].gamerPicture, new Rectangle(xOriginForText - 50, (int)(ind / (numOfPlayers + 1) * 720 - 300 / numOfPlayers), 40, 40), Color.White);
                     }
                     catch (ArgumentNullException e)
                     {
@@ -2770,8 +2761,7 @@ namespace Orbit
                     // order, so the copy reaches 12 lines just before the time packet arrives.
                     if (gamersInServer[index].gameBoard.linesMatched() == 12)
                     {
-                        double timeRecieved = packetReader.ReadDouble();
-                        gamersInServer[index].finishedTime = timeRecieved;
+                        gamersInServer[index].finishedTime = packetReader.ReadDouble();
                     }
                     else
                     {
@@ -2815,8 +2805,7 @@ namespace Orbit
                     {
                         if (keyboard.IsKeyDown(Keys.A) || controller.Buttons.LeftShoulder == ButtonState.Pressed)
                         {
-                            bool isRight = false;
-                            gamersInServer[myIndex].gameBoard.rotateBoard(isRight);
+                            gamersInServer[myIndex].gameBoard.rotateBoard(false);
                             previousB = Buttons.LeftShoulder;
                             previous = Keys.A;
                             keyWasPressed = true;
@@ -2827,8 +2816,7 @@ namespace Orbit
                         }
                         else if (keyboard.IsKeyDown(Keys.D) || controller.Buttons.RightShoulder == ButtonState.Pressed)
                         {
-                            bool isRight = true;
-                            gamersInServer[myIndex].gameBoard.rotateBoard(isRight);
+                            gamersInServer[myIndex].gameBoard.rotateBoard(true);
                             previousB = Buttons.RightShoulder;
                             previous = Keys.D;
                             keyWasPressed = true;
@@ -3126,13 +3114,11 @@ namespace Orbit
                         }
                         if (gamersInServer[index].linesCompleted == 12)
                         {
-                            double timeRecieved = packetReader.ReadDouble();
-                            gamersInServer[index].finishedTime = timeRecieved;
+                            gamersInServer[index].finishedTime = packetReader.ReadDouble();
                         }
                         else
                         {
-                            int lineCompleted = (int)packetReader.ReadInt32();
-                            gamersInServer[index].updateLinesCompleted(lineCompleted);
+                            gamersInServer[index].updateLinesCompleted(packetReader.ReadInt32());
                         }
                     }
                 }
@@ -3145,16 +3131,14 @@ namespace Orbit
                         {
                             if (keyboard.IsKeyDown(Keys.A) || controller.Buttons.LeftShoulder == ButtonState.Pressed)
                             {
-                                bool isRight = false;
-                                gamersInServer[myIndex].gameBoard.rotateBoard(isRight);
+                                gamersInServer[myIndex].gameBoard.rotateBoard(false);
                                 previousB = Buttons.LeftShoulder;
                                 previous = Keys.A;
                                 keyWasPressed = true;
                             }
                             else if (keyboard.IsKeyDown(Keys.D) || controller.Buttons.RightShoulder == ButtonState.Pressed)
                             {
-                                bool isRight = true;
-                                gamersInServer[myIndex].gameBoard.rotateBoard(isRight);
+                                gamersInServer[myIndex].gameBoard.rotateBoard(true);
                                 previousB = Buttons.RightShoulder;
                                 previous = Keys.D;
                                 keyWasPressed = true;
@@ -3383,9 +3367,7 @@ namespace Orbit
                 try
                 {
                     
-                    GamerProfile gp = Gamer.SignedInGamers[controllingPlayer].GetProfile();
-                    Stream s = gp.GetGamerPicture();
-                    gamerPicture = Texture2D.FromStream(this.GraphicsDevice, s);
+                    gamerPicture = Texture2D.FromStream(this.GraphicsDevice, Gamer.SignedInGamers[controllingPlayer].GetProfile().GetGamerPicture());
                 }
                 catch (InvalidOperationException e)
                 {
@@ -3444,25 +3426,23 @@ namespace Orbit
             {
                 // First quadrant: atan(y/x) is already the angle. Example: x = 1, y = 1 gives
                 // about 0.785.
-                return Math.Atan((double)(YValue / XValue));
+                return Math.Atan(YValue / XValue);
             }
             else if (XValue < 0 && YValue > 0)
             {
-                double A2 = Math.Abs(Math.Atan((double)(YValue / XValue)));
-                double A3 = 2 * (Math.PI / 2 - A2) + A2;
-                return A3;
+                double referenceAngle = Math.Abs(Math.Atan(YValue / XValue));
+                return 2 * (Math.PI / 2 - referenceAngle) + referenceAngle;
             }
             else if (XValue < 0 && YValue < 0)
             {
                 // Third quadrant: atan of the positive ratio gives the angle past pi, so pi is
                 // added.
-                return Math.Atan((double)(YValue / XValue)) + Math.PI;
+                return Math.Atan(YValue / XValue) + Math.PI;
             }
             else if (XValue > 0 && YValue < 0)
             {
-                double A2 = Math.Abs(Math.Atan((double)(YValue / XValue)));
-                double A3 = 2 * (Math.PI / 2 - A2) + A2;
-                return A3 + Math.PI;
+                double referenceAngle = Math.Abs(Math.Atan(YValue / XValue));
+                return 2 * (Math.PI / 2 - referenceAngle) + referenceAngle + Math.PI;
             }
             else if (XValue > 0 && YValue == 0)
             {
@@ -3495,10 +3475,7 @@ namespace Orbit
             {
                 try
                 {
-                    GamerProfile gp = Gamer.SignedInGamers[controllingPlayer].GetProfile();
-                    Stream s = gp.GetGamerPicture();
-
-                    gamerPicture = Texture2D.FromStream(this.GraphicsDevice, s);
+                    gamerPicture = Texture2D.FromStream(this.GraphicsDevice, Gamer.SignedInGamers[controllingPlayer].GetProfile().GetGamerPicture());
                 }
                 catch (InvalidOperationException e)
                 {
