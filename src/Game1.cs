@@ -300,7 +300,7 @@ namespace Orbit
             game = new GameBoard();
             // Ring spacing splits the half-height, less half a piece and a 30-pixel margin, into
             // seven ring steps, one for each ring.
-            spaceFromOrigin = (graphics.PreferredBackBufferHeight / 2 - (game.getBiggestRing().getSquare(1).getPieceHeight() / 2 + 30)) / 7;
+            spaceFromOrigin = (graphics.PreferredBackBufferHeight / 2 - (game.getBiggestRing().getSquare(1).getPieceHeight() / 2 + 30)) / GameBoard.numOfRings;
             HowToPlay = new MenuSelection(howToPlay, "HowToPlay");
             SinglePlayer = new MenuSelection(singlePlayer, "SinglePlayer");
             OnlinePlay = new MenuSelection(onlinePlay, "OnlinePlay");
@@ -777,7 +777,7 @@ namespace Orbit
                         // board. The 84 ints fill the array, and any further values are dropped by
                         // the length check.
                         int index = 0;
-                        randomSaved = new int[84];
+                        randomSaved = new int[GameBoard.numberOfSquares];
                         while (session.LocalGamers[0].IsDataAvailable)
                         {
                             NetworkGamer sender;
@@ -1616,9 +1616,9 @@ namespace Orbit
         /// </summary>
         public void animateSquares()
         {
-            for (int i = 1; i <= 7; i++)
+            for (int i = 1; i <= GameBoard.numOfRings; i++)
             {
-                for (int j = 1; j <= 12; j++)
+                for (int j = 1; j <= GameBoard.numOfSquaresPerRing; j++)
                 {
                     if (i % 2 == 1)
                     {
@@ -1707,7 +1707,7 @@ namespace Orbit
                         game = new GameBoard();
                         timer = 0;
                         bestTime = getBestTime(device, controllingPlayer);
-                        spaceFromOrigin = (graphics.PreferredBackBufferHeight / 2 - (game.getBiggestRing().getSquare(1).getPieceHeight() / 2 + 30)) / 7;
+                        spaceFromOrigin = (graphics.PreferredBackBufferHeight / 2 - (game.getBiggestRing().getSquare(1).getPieceHeight() / 2 + 30)) / GameBoard.numOfRings;
                         squareSizeDifference = 0;
                         twoPlayerSet = false;
                         threePlayerSet = false;
@@ -2106,9 +2106,9 @@ namespace Orbit
                 keyWasPressed = false;
             }
             // Square animation is updated for all 12 positions on each of the 7 rings.
-            for (int j = 1; j <= 12; j++)
+            for (int j = 1; j <= GameBoard.numOfSquaresPerRing; j++)
             {
-                for (int i = 1; i <= 7; i++)
+                for (int i = 1; i <= GameBoard.numOfRings; i++)
                 {
                     game.getRing(i).getSquare(j).updateAngleFactor(gameTime);
                     game.getRing(i).getSquare(j).updateSpaceFactor(gameTime);
@@ -2116,7 +2116,7 @@ namespace Orbit
             }
             // Twelve matched lines completes the board. A better time is saved only outside trial
             // mode, and trial mode opens the marketplace instead.
-            if (game.linesMatched() == 12)
+            if (game.linesMatched() == GameBoard.numOfSquaresPerRing)
             {
                 if (getBestTime(device, controllingPlayer) > timer && !Guide.IsTrialMode)
                 {
@@ -2369,7 +2369,7 @@ namespace Orbit
             {
                 listOfXOrigins[0] = originXForLocal + 75;
                 listOfYOrigins[0] = 360;
-                spaceFromOrigin = (graphics.PreferredBackBufferHeight / 2 - (game.getBiggestRing().getSquare(1).getPieceHeight() / 2 + 30)) / 7 - 10;
+                spaceFromOrigin = (graphics.PreferredBackBufferHeight / 2 - (game.getBiggestRing().getSquare(1).getPieceHeight() / 2 + 30)) / GameBoard.numOfRings - 10;
                 squareSizeDifference = 7;
                 graphicsSet = true;
             }
@@ -2377,9 +2377,9 @@ namespace Orbit
             spriteBatch.Draw(twoPlayerBack, new Rectangle(0, 0, screenWidth, screenHeight), Color.White);
             spriteBatch.DrawString(completedLines, gamerTagTest, new Vector2(listOfXOrigins[0] - (spaceFromOrigin * 7), listOfYOrigins[0] - (spaceFromOrigin * 7) - 75), Color.Orange);
             spriteBatch.Draw(gamerPictureTest, new Rectangle(listOfXOrigins[0] - (spaceFromOrigin * 7), listOfYOrigins[0] - (spaceFromOrigin * 7), 75, 75), Color.White);
-            for (int i = 1; i <= 12; i++)
+            for (int i = 1; i <= GameBoard.numOfSquaresPerRing; i++)
             {
-                for (int j = 1; j <= 7; j++)
+                for (int j = 1; j <= GameBoard.numOfRings; j++)
                 {
                     if (game.getRing(j).getSquare(i).isSelected())
                     {
@@ -2413,7 +2413,7 @@ namespace Orbit
             {
                 listOfXOrigins[0] = originXForLocal;
                 listOfYOrigins[0] = 360;
-                spaceFromOrigin = (graphics.PreferredBackBufferHeight / 2 - (game.getBiggestRing().getSquare(1).getPieceHeight() / 2 + 30)) / 7 - 10;
+                spaceFromOrigin = (graphics.PreferredBackBufferHeight / 2 - (game.getBiggestRing().getSquare(1).getPieceHeight() / 2 + 30)) / GameBoard.numOfRings - 10;
                 spaceFromOriginO = spaceFromOrigin;
                 squareSizeDifference = 6;
                 sizeFactorForMult = 1;
@@ -2440,9 +2440,9 @@ namespace Orbit
             catch (ArgumentNullException e)
             {
             }
-            for (int i = 1; i <= 12; i++)
+            for (int i = 1; i <= GameBoard.numOfSquaresPerRing; i++)
             {
-                for (int j = 1; j <= 7; j++)
+                for (int j = 1; j <= GameBoard.numOfRings; j++)
                 {
                     if (gamersInServer[myIndex].gameBoard.getRing(j).getSquare(i).isSelected())
                     {
@@ -2507,7 +2507,7 @@ namespace Orbit
                 listOfXOrigins[2] = 945;
                 listOfYOrigins[2] = 205;
 
-                spaceFromOrigin = (graphics.PreferredBackBufferHeight / 2 - (game.getBiggestRing().getSquare(1).getPieceHeight() / 2 + 30)) / 7 - 10;
+                spaceFromOrigin = (graphics.PreferredBackBufferHeight / 2 - (game.getBiggestRing().getSquare(1).getPieceHeight() / 2 + 30)) / GameBoard.numOfRings - 10;
                 spaceFromOriginO = spaceFromOrigin - 15;
                 squareSizeDifference = 7;
                 squareSizeDifferenceO = 7;
@@ -2528,9 +2528,9 @@ namespace Orbit
             catch (ArgumentNullException e)
             {
             }
-            for (int i = 1; i <= 12; i++)
+            for (int i = 1; i <= GameBoard.numOfSquaresPerRing; i++)
             {
-                for (int j = 1; j <= 7; j++)
+                for (int j = 1; j <= GameBoard.numOfRings; j++)
                 {
                     if (gamersInServer[myIndex].gameBoard.getRing(j).getSquare(i).isSelected())
                     {
@@ -2552,9 +2552,9 @@ namespace Orbit
                     {
                     }
                     spriteBatch.DrawString(MultiplayerTagFont, gamersInServer[pNum].gamerTag, new Vector2(listOfXOrigins[ind] - (spaceFromOriginO * 7), listOfYOrigins[ind] - (spaceFromOriginO * 7) - 60), Color.Orange);
-                    for (int i = 1; i <= 12; i++)
+                    for (int i = 1; i <= GameBoard.numOfSquaresPerRing; i++)
                     {
-                        for (int j = 1; j <= 7; j++)
+                        for (int j = 1; j <= GameBoard.numOfRings; j++)
                         {
                             if (gamersInServer[pNum].gameBoard.getRing(j).getSquare(i).isSelected())
                             {
@@ -2633,7 +2633,7 @@ namespace Orbit
 
                 // A ring spacing 10 pixels tighter than single player makes two boards fit across
                 // the screen.
-                spaceFromOrigin = (graphics.PreferredBackBufferHeight / 2 - (game.getBiggestRing().getSquare(1).getPieceHeight() / 2 + 30)) / 7 - 10;
+                spaceFromOrigin = (graphics.PreferredBackBufferHeight / 2 - (game.getBiggestRing().getSquare(1).getPieceHeight() / 2 + 30)) / GameBoard.numOfRings - 10;
                 spaceFromOriginO = spaceFromOrigin;
                 squareSizeDifference = 6;
                 squareSizeDifferenceO = 6;
@@ -2662,9 +2662,9 @@ namespace Orbit
             catch (ArgumentNullException e)
             {
             }
-            for (int i = 1; i <= 12; i++)
+            for (int i = 1; i <= GameBoard.numOfSquaresPerRing; i++)
             {
-                for (int j = 1; j <= 7; j++)
+                for (int j = 1; j <= GameBoard.numOfRings; j++)
                 {
                     if (gamersInServer[myIndex].gameBoard.getRing(j).getSquare(i).isSelected())
                     {
@@ -2697,9 +2697,9 @@ namespace Orbit
                     {
                         spriteBatch.DrawString(completedLines, gamersInServer[sessionInd].gamerTag + ":", new Vector2((listOfXOrigins[1] - (spaceFromOrigin * 7)), (listOfYOrigins[1] - (spaceFromOrigin * 7) - 80)), Color.LimeGreen);
                     }
-                    for (int i = 1; i <= 12; i++)
+                    for (int i = 1; i <= GameBoard.numOfSquaresPerRing; i++)
                     {
-                        for (int j = 1; j <= 7; j++)
+                        for (int j = 1; j <= GameBoard.numOfRings; j++)
                         {
                             if (gamersInServer[sessionInd].gameBoard.getRing(j).getSquare(i).isSelected())
                             {
@@ -2759,7 +2759,7 @@ namespace Orbit
                     // The choice between reading a double and reading an int depends on this
                     // machine's copy of the remote board. It relies on moves being replayed in
                     // order, so the copy reaches 12 lines just before the time packet arrives.
-                    if (gamersInServer[index].gameBoard.linesMatched() == 12)
+                    if (gamersInServer[index].gameBoard.linesMatched() == GameBoard.numOfSquaresPerRing)
                     {
                         gamersInServer[index].finishedTime = packetReader.ReadDouble();
                     }
@@ -2869,10 +2869,7 @@ namespace Orbit
                             previous = Keys.S;
                             previousB = Buttons.X;
                             keyWasPressed = true;
-                            // 8 is the integer value of GameMoves.SelectedMovePosition, which the
-                            // receiver maps to switchSelectType. Reordering the enum would break
-                            // this literal.
-                            packetWriter.Write(8);
+                            packetWriter.Write((int)GameMoves.SelectedMovePosition);
                             session.LocalGamers[0].SendData(packetWriter, SendDataOptions.ReliableInOrder);
                         }
                         else if (keyboard.IsKeyDown(Keys.Space) || controller.Buttons.A == ButtonState.Pressed)
@@ -2901,7 +2898,7 @@ namespace Orbit
                 // The finishing time is sent only once per round, guarded by timeSent. It must
                 // come after the final move packet, because the receiver switches to reading a
                 // double once its copy reaches 12 lines.
-                if (gamersInServer[myIndex].gameBoard.linesMatched() == 12 && !timeSent)
+                if (gamersInServer[myIndex].gameBoard.linesMatched() == GameBoard.numOfSquaresPerRing && !timeSent)
                 {
                     gamersInServer[myIndex].finishedTime = timer;
                     packetWriter.Write(timer);
@@ -3023,9 +3020,9 @@ namespace Orbit
             }
             for (int j = 0; j < (session.AllGamers.Count); j++)
             {
-                for (int i = 1; i <= 12; i++)
+                for (int i = 1; i <= GameBoard.numOfSquaresPerRing; i++)
                 {
-                    for (int k = 1; k <= 7; k++)
+                    for (int k = 1; k <= GameBoard.numOfRings; k++)
                     {
                         gamersInServer[j].gameBoard.getRing(k).getSquare(i).updateAngleFactor(gameTime);
                         gamersInServer[j].gameBoard.getRing(k).getSquare(i).updateSpaceFactor(gameTime);
@@ -3037,7 +3034,7 @@ namespace Orbit
             {
                 for (int i = 0; i < (session.AllGamers.Count); i++)
                 {
-                    if (gamersInServer[i].gameBoard.linesMatched() == 12)
+                    if (gamersInServer[i].gameBoard.linesMatched() == GameBoard.numOfSquaresPerRing)
                     {
                         timerStarted = true;
                     }
@@ -3049,7 +3046,7 @@ namespace Orbit
             int counter = 0;
             for (int i = 0; i < (session.AllGamers.Count); i++)
             {
-                if (gamersInServer[i].gameBoard.linesMatched() == 12)
+                if (gamersInServer[i].gameBoard.linesMatched() == GameBoard.numOfSquaresPerRing)
                     counter++;
                 else
                     break;
@@ -3112,7 +3109,7 @@ namespace Orbit
                             {
                             }
                         }
-                        if (gamersInServer[index].linesCompleted == 12)
+                        if (gamersInServer[index].linesCompleted == GameBoard.numOfSquaresPerRing)
                         {
                             gamersInServer[index].finishedTime = packetReader.ReadDouble();
                         }
@@ -3304,7 +3301,7 @@ namespace Orbit
                     // The time packet follows the line-count packet that reached 12. Receivers
                     // need that order, because they switch to reading a double only after
                     // recording 12 lines.
-                    if (gamersInServer[myIndex].gameBoard.linesMatched() == 12 && !timeSent)
+                    if (gamersInServer[myIndex].gameBoard.linesMatched() == GameBoard.numOfSquaresPerRing && !timeSent)
                     {
                         gamersInServer[myIndex].finishedTime = timer;
                         packetWriter.Write(timer);
@@ -3316,9 +3313,9 @@ namespace Orbit
                 }
                 // Only the local board is animated here, since remote boards are not kept in this
                 // mode.
-                for (int i = 1; i <= 12; i++)
+                for (int i = 1; i <= GameBoard.numOfSquaresPerRing; i++)
                 {
-                    for (int j = 1; j <= 7; j++)
+                    for (int j = 1; j <= GameBoard.numOfRings; j++)
                     {
                         gamersInServer[myIndex].gameBoard.getRing(j).getSquare(i).updateAngleFactor(gameTime);
                         gamersInServer[myIndex].gameBoard.getRing(j).getSquare(i).updateSpaceFactor(gameTime);
@@ -3330,14 +3327,14 @@ namespace Orbit
                 {
                     for (int i = 0; i < session.AllGamers.Count; i++)
                     {
-                        if (gamersInServer[i].linesCompleted == 12)
+                        if (gamersInServer[i].linesCompleted == GameBoard.numOfSquaresPerRing)
                             timerStarted = true;
                     }
                 }
                 int counter = 0;
                 for (int i = 0; i < session.AllGamers.Count; i++)
                 {
-                    if (gamersInServer[i].linesCompleted == 12)
+                    if (gamersInServer[i].linesCompleted == GameBoard.numOfSquaresPerRing)
                         counter++;
                     else
                         break;
@@ -3384,16 +3381,16 @@ namespace Orbit
             spriteBatch.DrawString(completedLines, "Best Time: " + Math.Round(bestTime, 2), new Vector2(graphics.PreferredBackBufferWidth / 2 + 20, 660), Color.SeaGreen);
             timeSinceLastInput += (float)gameTime.ElapsedGameTime.TotalSeconds;
 
-            for (int i = 7; i > 0; i--)
+            for (int i = GameBoard.numOfRings; i > 0; i--)
             {
                 // cos(pi) = -1 and sin(3pi/2) = -1, so each ring's rectangle starts one radius up
                 // and left of the centre. Example: spacing 40 and ring 7 give a 560-pixel square
                 // centred on the origin.
                 spriteBatch.Draw(ringBack, new Rectangle((int)(spaceFromOrigin * i * Math.Cos(Math.PI) + originX), (int)(spaceFromOrigin * i * Math.Sin(3 * Math.PI / 2) + originY), spaceFromOrigin * i * 2, spaceFromOrigin * i * 2), Color.White);
             }
-            for (int i = 1; i <= 12; i++)
+            for (int i = 1; i <= GameBoard.numOfSquaresPerRing; i++)
             {
-                for (int j = 1; j <= 7; j++)
+                for (int j = 1; j <= GameBoard.numOfRings; j++)
                 {
                     Texture2D sq;
                     // The innermost ring uses the smaller square texture.
@@ -3491,13 +3488,13 @@ namespace Orbit
             spriteBatch.DrawString(completedLines, "Lines Completed: ", new Vector2(graphics.PreferredBackBufferWidth - 393, 67), Color.MediumAquamarine);
             spriteBatch.DrawString(completedLines, game.linesMatched().ToString(), new Vector2(graphics.PreferredBackBufferWidth - 83, 67), Color.MediumAquamarine);
             timeSinceLastInput += (float)gameTime.ElapsedGameTime.TotalSeconds;
-            for (int i = 7; i > 0; i--)
+            for (int i = GameBoard.numOfRings; i > 0; i--)
             {
                 spriteBatch.Draw(ringBack, new Rectangle((int)(spaceFromOrigin * i * Math.Cos(Math.PI) + originX), (int)(spaceFromOrigin * i * Math.Sin(3 * Math.PI / 2) + originY), spaceFromOrigin * i * 2, spaceFromOrigin * i * 2), Color.White);
             }
-            for (int i = 1; i <= 12; i++)
+            for (int i = 1; i <= GameBoard.numOfSquaresPerRing; i++)
             {
-                for (int j = 1; j <= 7; j++)
+                for (int j = 1; j <= GameBoard.numOfRings; j++)
                 {
                     Texture2D sq;
                     if (j != 1)
@@ -3521,13 +3518,13 @@ namespace Orbit
         {
             spriteBatch.Begin();
             spriteBatch.Draw(background, new Rectangle(0, 0, graphics.PreferredBackBufferWidth, graphics.PreferredBackBufferHeight), Color.White);
-            for (int i = 7; i > 0; i--)
+            for (int i = GameBoard.numOfRings; i > 0; i--)
             {
                 spriteBatch.Draw(ringBack, new Rectangle((int)(spaceFromOrigin * i * Math.Cos(Math.PI) + originX), (int)(spaceFromOrigin * i * Math.Sin(3 * Math.PI / 2) + originY), spaceFromOrigin * i * 2, spaceFromOrigin * i * 2), Color.White);
             }
-            for (int i = 1; i <= 12; i++)
+            for (int i = 1; i <= GameBoard.numOfSquaresPerRing; i++)
             {
-                for (int j = 1; j <= 7; j++)
+                for (int j = 1; j <= GameBoard.numOfRings; j++)
                 {
                     Texture2D sq;
                     if (j != 1)
